@@ -64,6 +64,8 @@ namespace UnityEngine.UIElements
 
     public class VisualElement : IVisualElementScheduler
     {
+        public class UxmlFactory : UxmlFactory<VisualElement> { }
+
         private class Callback
         {
             public Type type; public Delegate handler; public TrickleDown phase; public Action<EventBase> run;
