@@ -11,9 +11,8 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None, Backspace, Tab, Return, Escape, Space, Delete, Print,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        UpArrow, DownArrow, RightArrow, LeftArrow, F1, F2, LeftShift, LeftControl
+        None, Backspace, Escape, Delete, Print, A, D, E, F, H, Q, R, S, W,
+        UpArrow, DownArrow, RightArrow, LeftArrow, F1
     }
 
     public static class Input
@@ -37,7 +36,6 @@ namespace UnityEngine
         {
             if (axisName == "Mouse X") return (mousePosition.x - _lastMousePosition.x) * 0.1f;
             if (axisName == "Mouse Y") return (mousePosition.y - _lastMousePosition.y) * 0.1f;
-            if (axisName == "Mouse ScrollWheel") return mouseScrollDelta.y * 0.1f;
             throw new ArgumentException("Input Axis " + axisName + " is not setup.");
         }
 

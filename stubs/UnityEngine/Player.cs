@@ -242,7 +242,6 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime => 0.02f;
-        public static int frameCount => Player.Frame;
     }
 }
 
@@ -262,7 +261,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData data) => this.data = data;
         public string name => data?.name;
         public bool isLoaded => data != null && data.loaded;
-        public bool IsValid() => data != null;
         public static bool operator ==(Scene a, Scene b) => a.data == b.data;
         public static bool operator !=(Scene a, Scene b) => a.data != b.data;
         public override bool Equals(object o) => o is Scene s && s.data == data;
@@ -284,8 +282,6 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetSceneByName(string name) => new Scene(Player.scenes.FirstOrDefault(s => s.name == name));
         public static Scene GetActiveScene() => new Scene(Player.activeScene);
-        public static int sceneCount => Player.scenes.Count;
-        public static Scene GetSceneAt(int index) => new Scene(Player.scenes[index]);
 
         public static bool SetActiveScene(Scene scene)
         {
