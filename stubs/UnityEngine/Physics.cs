@@ -166,25 +166,15 @@ namespace UnityEngine
 
     public class Mesh : Object
     {
-        internal Vector3[] v = new Vector3[0], n = new Vector3[0];
+        internal Vector3[] v = new Vector3[0];
         internal int[] t = new int[0];
 
         public Vector3[] vertices { get => (Vector3[])v.Clone(); set => v = (Vector3[])value.Clone(); }
-        public Vector3[] normals { get => (Vector3[])n.Clone(); set => n = (Vector3[])value.Clone(); }
         public int[] triangles { get => (int[])t.Clone(); set { t = (int[])value.Clone(); RecalculateBounds(); } }
         public Bounds bounds { get; set; }
 
-        public void RecalculateNormals()
-        {
-            var r = new Vector3[v.Length];
-            for (var i = 0; i + 2 < t.Length; i += 3)
-            {
-                var f = Vector3.Cross(v[t[i + 1]] - v[t[i]], v[t[i + 2]] - v[t[i]]);
-                for (var k = 0; k < 3; k++) r[t[i + k]] = r[t[i + k]] + f;
-            }
-            for (var i = 0; i < r.Length; i++) r[i] = r[i].normalized;
-            n = r;
-        }
+        // No renderer shades anything here, so there are no normals to keep.
+        public void RecalculateNormals() { }
 
         public void RecalculateBounds()
         {

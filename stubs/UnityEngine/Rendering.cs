@@ -318,13 +318,6 @@ namespace UnityEngine
 
         public Color GetPixel(int x, int y) => _pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
 
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = color;
-        }
-
-        public void Apply() { }
-
         public byte[] EncodeToJPG(int quality = 75)
         {
             var bytes = new byte[width * height * 3];

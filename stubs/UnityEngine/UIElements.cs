@@ -47,8 +47,6 @@ namespace UnityEngine.UIElements
     {
         private readonly List<StyleSheet> _sheets = new List<StyleSheet>();
         public void Add(StyleSheet styleSheet) => _sheets.Add(styleSheet ?? throw new ArgumentNullException(nameof(styleSheet)));
-        public int count => _sheets.Count;
-        public StyleSheet this[int index] => _sheets[index];
     }
 
     public interface IVisualElementScheduledItem
@@ -118,7 +116,6 @@ namespace UnityEngine.UIElements
         }
 
         public T Q<T>(string name = null, string className = null) where T : VisualElement => Query<T>(name, className).First();
-        public VisualElement Q(string name = null, string className = null) => Q<VisualElement>(name, className);
         public UQueryBuilder<T> Query<T>(string name = null, string className = null) where T : VisualElement =>
             new UQueryBuilder<T>(this, name, className);
         public UQueryBuilder<VisualElement> Query(string name = null, string className = null) => Query<VisualElement>(name, className);
