@@ -17,7 +17,7 @@ namespace UnityEngine
         internal static SceneData activeScene, building;
         private static Dictionary<string, Action> _builders = new Dictionary<string, Action>();
         private static List<(string name, LoadSceneMode mode)> _loads = new List<(string, LoadSceneMode)>();
-        private static List<(SceneData scene, int frame)> _unloads = new List<(SceneData, int)>();
+        private static List<SceneData> _unloads = new List<SceneData>();
         private static List<Coroutine> _coroutines = new List<Coroutine>();
         private static Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
 
@@ -84,11 +84,10 @@ namespace UnityEngine
             }
             UIElements.UIRuntime.Tick();
 
-            foreach (var u in _unloads.Where(u => u.frame < Frame).ToList())
-            {
-                _unloads.Remove(u);
-                Unload(u.scene);
-            }
+            // A scene asked to unload goes at the end of the frame, with its objects and their coroutines.
+            var unloads = _unloads.ToList();
+            _unloads.Clear();
+            foreach (SceneData scene in unloads) Unload(scene);
             var destroyed = destroyQueue.ToList();
             destroyQueue.Clear();
             foreach (Object o in destroyed) DestroyNow(o);
@@ -119,7 +118,7 @@ namespace UnityEngine
 
         internal static void RequestLoad(string name, LoadSceneMode mode) => _loads.Add((name, mode));
 
-        internal static void RequestUnload(SceneData scene) => _unloads.Add((scene, Frame));
+        internal static void RequestUnload(SceneData scene) => _unloads.Add(scene);
 
         private static void Unload(SceneData scene)
         {
@@ -137,6 +136,7 @@ namespace UnityEngine
             {
                 go.SetActiveQuiet(false);
                 Wake(go);
+                foreach (Behaviour b in go.GetComponentsInChildren<Behaviour>()) if (b.awoken) Call(b, "OnDestroy");
                 MarkDestroyed(go);
                 go.transform.SetParentRaw(null);
             }
