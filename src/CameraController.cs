@@ -47,6 +47,14 @@ namespace VirtualGreenPlanner
             LargeMap.resetLocation += ResetLocation;
         }
 
+        void OnDestroy()
+        {
+            UIControllerSettingsMenu.applySettings -= ApplySettings;
+            UIControllerSettingsMenu.pauseApplication -= PauseApplication;
+            UIControllerUI.resetLocation -= ResetLocation;
+            LargeMap.resetLocation -= ResetLocation;
+        }
+
         // Update is called once per frame
         void Update()
         {

@@ -48,9 +48,11 @@ namespace VirtualGreenPlanner
 
             private void OnDisable()
             {
-                // Removes the handlers added in OnEnable, so they are not doubled on re-enable.
+                // Removes the handlers and list entries added in OnEnable, so they are not doubled on
+                // re-enable.
                 _minimizeMapButton.clicked -= MinimizeMap;
                 _resetLocationButton.clicked -= ResetLocationMap;
+                _tooltipList.Clear();
             }
 
             private void MinimizeMap()

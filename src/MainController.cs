@@ -211,6 +211,16 @@ namespace VirtualGreenPlanner
             StartCoroutine(TerrainTextureProjection());
         }
 
+        private void OnDestroy()
+        {
+            UIControllerUI.createAreaDelegate -= StartCreateArea;
+            UIControllerUI.createTransportNetworkDelegate -= StartCreateTransportNetwork;
+            UIControllerUI.createResidentialBuildingDelegate -= StartCreateResidentialBuilding;
+            UIControllerUI.createServiceBuildingDelegate -= StartCreateServiceBuilding;
+            UIControllerUI.createTreeDelegate -= StartCreateTree;
+            UIControllerUI.toggleFirstPerson -= ToggleFirstPersonMode;
+        }
+
         private void Update()
         {
             // First person mode
@@ -300,7 +310,9 @@ namespace VirtualGreenPlanner
                 // triggers when pressing the Delete button
                 if (Input.GetKeyDown(KeyCode.Delete))
                 {
-                    if (_selectedArea != null)
+                    // A zone still being drawn is selected before its mesh exists, so Delete
+                    // leaves it to Backspace and Escape.
+                    if (_selectedArea != null && !_createArea)
                     {
                         // Find("Area").parent is the zone itself. Find returns null when the zone
                         // has no "Area" child, so this line needs the zone's mesh to exist.
@@ -418,8 +430,8 @@ namespace VirtualGreenPlanner
                     {
                         if (_polygonPoints.Count > 1)
                         {
-                            _polygonPoints.Remove(_polygonPoints[_polygonPoints.Count - 1]);
-                            _lineRendererPoints.Remove(_lineRendererPoints[_lineRendererPoints.Count - 1]);
+                            _polygonPoints.RemoveAt(_polygonPoints.Count - 1);
+                            _lineRendererPoints.RemoveAt(_lineRendererPoints.Count - 1);
 
                             UpdateLineRenderer();
 
@@ -429,8 +441,9 @@ namespace VirtualGreenPlanner
                         else
                         {
                             // The markers are children of _area and are destroyed with it, so
-                            // clearing the list is enough.
-                            Destroy(_area);
+                            // clearing the list is enough. Before the first point, _area is still
+                            // the last finished zone, which stays.
+                            if (_areaInitialized) Destroy(_area);
                             _areaInitialized = false;
 
                             _polygonPoints.Clear();
@@ -745,12 +758,12 @@ namespace VirtualGreenPlanner
         {
             _polygonPoints.Clear();
             _lineRendererPoints.Clear();
-            // This clears the drawn outline. It needs _lineRenderer to have been set by an earlier
-            // area or path.
-            UpdateLineRenderer();
+            // This clears the drawn outline. Until the first point sets _areaInitialized,
+            // _lineRenderer and _area are still an earlier zone's, or null, and are left alone.
+            if (_areaInitialized) UpdateLineRenderer();
             _pointMarkers.Clear();
 
-            Destroy(_area);
+            if (_areaInitialized) Destroy(_area);
             _createArea = false;
             // The flag blocks further clicks and makes the next StartCreateArea call only reset
             // state.
@@ -916,26 +929,26 @@ namespace VirtualGreenPlanner
 
             if (selectedObject.CompareTag("Building") || selectedObject.CompareTag("Tree"))
             {
+                // The previous object gets its saved material back before the new one's is saved.
                 if (_previousSelectedObject != null)
                 {
-                    if (selectedObject.GetComponent<MeshRenderer>() != null)
-                    {
-                        _previousSelectedObjectMaterial = selectedObject.GetComponent<MeshRenderer>().material;
-                    }
-
                     ReturnOriginalMaterials();
-
-                    if (selectedObject.GetComponent<MeshRenderer>() != null)
-                    {
-                        selectedObject.GetComponent<MeshRenderer>().material = _buildingWhiteMaterial;
-                    }
-
-                    foreach (var part in selectedObject.GetComponentsInChildren<MeshRenderer>())
-                    {
-                        part.material = _buildingWhiteMaterial;
-                    }
                 }
-                
+
+                if (selectedObject.GetComponent<MeshRenderer>() != null)
+                {
+                    _previousSelectedObjectMaterial = selectedObject.GetComponent<MeshRenderer>().material;
+                }
+
+                if (selectedObject.GetComponent<MeshRenderer>() != null)
+                {
+                    selectedObject.GetComponent<MeshRenderer>().material = _buildingWhiteMaterial;
+                }
+
+                foreach (var part in selectedObject.GetComponentsInChildren<MeshRenderer>())
+                {
+                    part.material = _buildingWhiteMaterial;
+                }
             }
 
             _selectedObject = selectedObject;

@@ -28,6 +28,12 @@ namespace VirtualGreenPlanner
                 UIControllerUI.switchMapCameraRenderTexture += SetSmallRenderTexture;
                 UIControllerUI.toggleFirstPerson += ToggleFirstPersonMode;
             }
+
+            void OnDestroy()
+            {
+                UIControllerUI.switchMapCameraRenderTexture -= SetSmallRenderTexture;
+                UIControllerUI.toggleFirstPerson -= ToggleFirstPersonMode;
+            }
             
             // Update is called once per frame
             void Update()

@@ -58,6 +58,7 @@ namespace VirtualGreenPlanner
                 byte[] bytes = outputTexture.EncodeToJPG();
                 System.IO.File.WriteAllBytes("Screenshots/" + "Screenshot" + i + ' ' +
                                              System.DateTime.Now.ToString("HH.mm.ss ddMyyyy") + ".jpg", bytes);
+                Destroy(outputTexture);
                 i += 1;
                 // Every listed camera is inactive after a capture, whatever its state was before.
                 c.gameObject.SetActive(false);

@@ -14,6 +14,11 @@ namespace VirtualGreenPlanner
             _startPosition = transform.position;
         }
 
+        void OnDestroy()
+        {
+            UI.UIControllerUI.changeSeaLevelDelegate -= ChangeSeaLevel;
+        }
+
         /// <summary>
         /// Meters are relative to the starting height. X and z are always set to zero.
         /// </summary>

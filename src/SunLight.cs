@@ -17,6 +17,11 @@ namespace VirtualGreenPlanner
             UI.UIControllerUI.changeTimeDelegate += ChangeTime;
         }
 
+        void OnDestroy()
+        {
+            UI.UIControllerUI.changeTimeDelegate -= ChangeTime;
+        }
+
         /// <summary>
         /// The hour is local time today. The light shines away from the sun, so its yaw is the
         /// azimuth (clockwise from north, +z) plus 180 and its pitch down is the altitude.

@@ -106,6 +106,8 @@ namespace VirtualGreenPlanner
                 currentTerrain.terrainData.alphamapHeight, 16, RenderTextureFormat.ARGB32);
             renderTexture.wrapMode = TextureWrapMode.Clamp;
             renderTexture.Create();
+            // The previous projection's target is destroyed as it is replaced, so they don't pile up.
+            if (terrainCamera.targetTexture != null) Destroy(terrainCamera.targetTexture);
             terrainCamera.targetTexture = renderTexture;
             terrainCamera.forceIntoRenderTexture = true;
             terrainCamera.Render();
@@ -142,6 +144,7 @@ namespace VirtualGreenPlanner
             }
 
             renderTexture.Release();
+            Destroy(replacedPixels);
             
             currentTerrain.terrainData.SetAlphamaps(0, 0, alphaData);
         }

@@ -36,6 +36,9 @@ namespace Tests
             using var s = new Session().City();
             s.Do("click PlanContent/CreateButton01");
             foreach (var (x, z) in Square.Take(3)) s.Do($"at {x} {z}", "press 0", "release 0");
+            // Delete leaves a zone that is still being drawn.
+            s.Do("key Delete");
+            Assert.Equal(3, Count("PointPrefab(Clone)"));
             s.Do("key Backspace");
             Assert.Equal(2, Count("PointPrefab(Clone)"));
             Assert.Equal(2, Session.Obj("ResidentialArea").GetComponent<LineRenderer>().positionCount);
@@ -54,6 +57,20 @@ namespace Tests
             s.Do("key Escape", "at 500 500", "press 0", "release 0");
             Assert.Equal(0, Count("ServicesArea"));
             Assert.Equal(0, Count("PointPrefab(Clone)"));
+        }
+
+        [Fact]
+        public void EscapeOrBackspaceBeforeTheFirstPointLeavesTheLastZone()
+        {
+            using var s = new Session().City();
+            s.Do("click PlanContent/CreateButton01", "at 500 800", "key Escape", "click PlanContent/CreateButton01");
+            s.Zone(1, Square);
+            int outline = Session.Obj("ResidentialArea").GetComponent<LineRenderer>().positionCount;
+            s.Do("click PlanContent/CreateButton02", "at 500 800", "key Escape", "frames 1");
+            Assert.Equal(1, Count("ResidentialArea"));
+            Assert.Equal(outline, Session.Obj("ResidentialArea").GetComponent<LineRenderer>().positionCount);
+            s.Do("click PlanContent/CreateButton02", "click PlanContent/CreateButton02", "at 500 800", "key Backspace", "frames 1");
+            Assert.Equal(1, Count("ResidentialArea"));
         }
 
         [Fact]
@@ -117,7 +134,14 @@ namespace Tests
             Assert.Equal("none", Text("SelectedObjectNameLabel"));
             Assert.Equal("0", Text("SelectedAreaSqmNumberLabel"));
 
+            // The selected object turns white; the one selected before gets its own material back.
+            MeshRenderer tower = Session.Obj("BuildingPrefab02(Clone)").GetComponent<MeshRenderer>();
+            Color grey = tower.sharedMaterial.GetColor("_BaseColor");
+            s.Do("at 550 450", "press 0", "release 0");
+            Assert.Equal(Color.white, tower.sharedMaterial.GetColor("_BaseColor"));
             s.Do("at 450 450", "press 0", "release 0");
+            Assert.Equal(grey, tower.sharedMaterial.GetColor("_BaseColor"));
+            Assert.Equal(Color.white, Session.Obj("BuildingPrefab01(Clone)").GetComponent<MeshRenderer>().sharedMaterial.GetColor("_BaseColor"));
             Assert.Equal("Small apartment building, 6 storeys", Text("SelectedObjectNameLabel"));
             Assert.Equal("2400", Text("SelectedObjectSqmNumberLabel"));
             s.Do("key Delete");
@@ -131,6 +155,20 @@ namespace Tests
             Assert.Equal("0", Text("SquareMetersBuiltNumberLabel"));
             Assert.Equal("0", Text("TreesPlantedNumberLabel"));
             Assert.Equal(0, Session.Layer(500, 500));
+        }
+
+        [Fact]
+        public void ReenabledUIHandlesEachClickAndCounterOnce()
+        {
+            using var s = new Session().City();
+            var ui = Session.Obj("UI").GetComponent<VirtualGreenPlanner.UI.UIControllerUI>();
+            ui.enabled = false;
+            ui.enabled = true;
+            s.Zone(1, Square);
+            s.Place("PlanResidentialBuilding01", 450, 450);
+            Assert.Equal("2400", Text("SquareMetersBuiltNumberLabel"));
+            s.Do("key Escape", "click FirstPersonButton", "frames 1", "at 450 450", "frames 1");
+            Assert.True(Session.Obj("PlayerPlacer").activeSelf);
         }
     }
 }

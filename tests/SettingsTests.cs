@@ -35,7 +35,7 @@ namespace Tests
                 Vector3 start = Session.Obj("Planner").transform.position;
                 s.Do("hold W 10");
                 Assert.Equal(start, Session.Obj("Planner").transform.position);
-                s.Do("set KeyboardPanSpeedSlider 80", "set SoundVolumeSlider 0.25", "click SettingsOkButton");
+                s.Do("set KeyboardPanSpeedSlider 80", "set SoundVolumeSlider 0.25", "set VisualQualityDropdown Low", "click SettingsOkButton");
                 Assert.False(Session.Obj("SettingsMenu").activeSelf);
                 Assert.Equal(0.25f, AudioListener.volume);
                 s.Do("hold W 10");
@@ -44,6 +44,11 @@ namespace Tests
                 Assert.Equal(80f, PlayerPrefs.GetFloat("KeyboardPanSpeed"));
                 again.Do("click SettingsButton");
                 Assert.Equal(0.25f, Value("SoundVolumeSlider"));
+                // The saved quality is shown and applied, and Cancel keeps it.
+                Assert.Contains("\"Low of", again.Show("VisualQualityDropdown"));
+                Assert.Equal(0, QualitySettings.GetQualityLevel());
+                again.Do("click SettingsCancelButton");
+                Assert.Equal(0, QualitySettings.GetQualityLevel());
             }
         }
 

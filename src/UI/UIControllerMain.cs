@@ -90,6 +90,7 @@ namespace VirtualGreenPlanner.UI
 			_settingsButton.clicked -= SettingsButtonPressed;
 			_fullscreenButton.clicked -= FullscreenButtonPressed;
 			_quitButton.clicked -= QuitButtonPressed;
+			_tooltipList.Clear();
 		}
 		private void Update()
 		{

@@ -160,6 +160,8 @@ namespace VirtualGreenPlanner.UI
             _settingsOkButton.clicked -= OkSettingsMenu;
             _settingsResetButton.clicked -= ResetSettingsMenu;
             _settingsCancelButton.clicked -= CancelSettingsMenu;
+            // The next opening builds new controls and lists them again.
+            _tooltipList.Clear();
         }
 
         void SetupVisualQualityDropdown()
@@ -191,7 +193,9 @@ namespace VirtualGreenPlanner.UI
             _keyboardRotateSpeedSlider.value = PlayerPrefs.GetFloat("KeyboardRotateSpeed");
             _mouseZoomSpeedSlider.value = PlayerPrefs.GetFloat("MouseZoomSpeed");
             _keyboardZoomSpeedSlider.value = PlayerPrefs.GetFloat("KeyboardZoomSpeed");
-            PlayerPrefs.GetInt("VisualQuality", _visualQualityDropdown.index);
+            // Setting the index applies the saved level, which Cancel then restores.
+            _visualQualityDropdown.index = PlayerPrefs.GetInt("VisualQuality", _visualQualityDropdown.index);
+            _visualQualityDropdownValue = _visualQualityDropdown.index;
             _soundVolumeSlider.value = PlayerPrefs.GetFloat("SoundVolume");
         }
 

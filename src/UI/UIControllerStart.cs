@@ -41,13 +41,13 @@ namespace VirtualGreenPlanner.UI
             yield return null;
             SceneManager.LoadScene("UI", LoadSceneMode.Additive);
             yield return null;
+            // The city scene can only become active once loaded, which LoadScene completes in the
+            // following frame. It is made active before Start is unloaded, because unloading
+            // destroys this object and stops this coroutine.
+            SceneManager.SetActiveScene(SceneManager.GetSceneByName(city));
             // Unloaded only after the city and UI scenes are requested, so one scene stays loaded
             // the whole time.
             SceneManager.UnloadSceneAsync("Start");
-            yield return null;
-            // The city scene can only become active once loaded, which LoadScene completes in the
-            // following frame.
-            SceneManager.SetActiveScene(SceneManager.GetSceneByName(city));
         }
     }
 }

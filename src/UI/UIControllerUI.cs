@@ -278,10 +278,21 @@ namespace VirtualGreenPlanner.UI
         }
 
         private void OnDisable() {
+            // Removes the button and MainController handlers that OnEnable adds, so a re-enable
+            // holds one of each.
             if (_enlargeMapButton != null)
             {
-                _enlargeMapButton.clicked -= () => MaximizeMap();
+                _enlargeMapButton.clicked -= MaximizeMap;
+                _resetLocationButton.clicked -= ResetLocationMap;
+                _firstPersonButton.clicked -= ToggleFirstPersonFunction;
             }
+
+            MainController.treesCounterDelegate -= TreesCounter;
+            MainController.sqmCounterDelegate -= SqmCounter;
+            MainController.zoomCloserDelegate -= ZoomCloserPopup;
+            MainController.selectObjectDelegate -= SelectObject;
+            MainController.selectAreaDelegate -= SelectArea;
+            MainController.selectAreaTreesNumberDelegate -= SelectAreaTreesNumber;
             
             if (createPlanButton != null)
             {
@@ -625,8 +636,6 @@ namespace VirtualGreenPlanner.UI
             sceneContent = _propertiesTabContainer.Q<VisualElement>("Content2");
             
             tab3Tab = _propertiesTabContainer.Q<Label>("Tab3");
-
-            lastActiveBrowseTab = selectionTab;
             
             propertiesRightElement = _propertiesTabContainer.Q<VisualElement>("RightElement");
             propertiesRightBodyElement = _propertiesTabContainer.Q<VisualElement>("BodyElement");
