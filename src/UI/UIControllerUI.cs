@@ -1406,7 +1406,7 @@ namespace VirtualGreenPlanner.UI
         public delegate void ResetLocation();
         public static event ResetLocation resetLocation;
         public delegate void ToggleFirstPerson();
-        public static event ResetLocation toggleFirstPerson;
+        public static event ToggleFirstPerson toggleFirstPerson;
 
         public  List<VisualElement> _tooltipList = new List<VisualElement>();
         public Tooltip _tooltip;
