@@ -25,13 +25,13 @@ namespace VirtualGreenPlanner
             void Start()
             {
                 _mapCamera = GetComponent<Camera>();
-                UIControllerUI.switchMapCameraRenderTexture += SetSmallRenderTexture;
+                UIControllerUI.switchMapCameraRenderTexture += SetRenderTexture;
                 UIControllerUI.toggleFirstPerson += ToggleFirstPersonMode;
             }
 
             void OnDestroy()
             {
-                UIControllerUI.switchMapCameraRenderTexture -= SetSmallRenderTexture;
+                UIControllerUI.switchMapCameraRenderTexture -= SetRenderTexture;
                 UIControllerUI.toggleFirstPerson -= ToggleFirstPersonMode;
             }
             
@@ -46,7 +46,7 @@ namespace VirtualGreenPlanner
                 if (Input.GetKeyDown(KeyCode.H))
                 {
                     // H always selects the large texture. The small one returns only through
-                    // SetSmallRenderTexture(false).
+                    // SetRenderTexture(false).
                     _mapCamera.targetTexture = _mapLargeTexture;
                     _mapAreaCamera.targetTexture = _mapLargeTexture;
                 }
@@ -66,7 +66,7 @@ namespace VirtualGreenPlanner
             /// True selects the large texture and false the small one. Both cameras always get the
             /// same target.
             /// </summary>
-            private void SetSmallRenderTexture(bool large)
+            private void SetRenderTexture(bool large)
             {
                 if (large)
                 {
