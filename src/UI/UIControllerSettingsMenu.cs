@@ -47,7 +47,7 @@ namespace VirtualGreenPlanner.UI
         /// Listeners receive values in this parameter order, so the invoke call and every handler
         /// must keep the same order.
         /// </summary>
-        public delegate void ApplySettings(float mousePanSpeedSlider, float mouseRotateSpeedSlider, bool invertMouseRotateToggle, float keyboardRotateSpeedSlider, float mouseScrollSpeedSlider, float keyboardZoomSpeedSlider, float soundVolumeSlider);
+        public delegate void ApplySettings(float mousePanSpeedSlider, float mouseRotateSpeedSlider, bool invertMouseRotateToggle, float keyboardRotateSpeedSlider, float mouseZoomSpeedSlider, float keyboardZoomSpeedSlider, float soundVolumeSlider);
         public static event ApplySettings applySettings;
 
         public delegate void PauseApplication(bool paused);
