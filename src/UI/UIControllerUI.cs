@@ -457,27 +457,19 @@ namespace VirtualGreenPlanner.UI
             planResidentialScrollView = _planContainer.Q<ScrollView>("ScrollView01");
             // Each item template is instantiated once and added to its list. The list therefore
             // always shows three residential, three service and two tree entries.
-            TemplateContainer _planResidentialBuilding01Asset2 = _planResidentialBuilding01Asset.Instantiate();
-            planResidentialScrollView.Add(_planResidentialBuilding01Asset2);
-            TemplateContainer _planResidentialBuilding02Asset2 = _planResidentialBuilding02Asset.Instantiate();
-            planResidentialScrollView.Add(_planResidentialBuilding02Asset2);
-            TemplateContainer _planResidentialBuilding03Asset2 = _planResidentialBuilding03Asset.Instantiate();
-            planResidentialScrollView.Add(_planResidentialBuilding03Asset2);
+            planResidentialScrollView.Add(_planResidentialBuilding01Asset.Instantiate());
+            planResidentialScrollView.Add(_planResidentialBuilding02Asset.Instantiate());
+            planResidentialScrollView.Add(_planResidentialBuilding03Asset.Instantiate());
             
             
             planServicesScrollView = _planContainer.Q<ScrollView>("ScrollView02");
-            TemplateContainer _planServiceBuilding01Asset2 = _planServiceBuilding01Asset.Instantiate();
-            planServicesScrollView.Add(_planServiceBuilding01Asset2);
-            TemplateContainer _planServiceBuilding02Asset2 = _planServiceBuilding02Asset.Instantiate();
-            planServicesScrollView.Add(_planServiceBuilding02Asset2);
-            TemplateContainer _planServiceBuilding03Asset2 = _planServiceBuilding03Asset.Instantiate();
-            planServicesScrollView.Add(_planServiceBuilding03Asset2);
+            planServicesScrollView.Add(_planServiceBuilding01Asset.Instantiate());
+            planServicesScrollView.Add(_planServiceBuilding02Asset.Instantiate());
+            planServicesScrollView.Add(_planServiceBuilding03Asset.Instantiate());
             
             planParksScrollView = _planContainer.Q<ScrollView>("ScrollView03");
-            TemplateContainer _planTree01Asset2 = _planTree01Asset.Instantiate();
-            planParksScrollView.Add(_planTree01Asset2);
-            TemplateContainer _planTree02Asset2 = _planTree02Asset.Instantiate();
-            planParksScrollView.Add(_planTree02Asset2);
+            planParksScrollView.Add(_planTree01Asset.Instantiate());
+            planParksScrollView.Add(_planTree02Asset.Instantiate());
             
             //Plan create buttons
             createResidentialAreaButton = _planContainer.Q<Button>("CreateButton01");
@@ -585,8 +577,7 @@ namespace VirtualGreenPlanner.UI
             changeShadowsButton = _analyzeLeftContainer.Q<Button>("CreateButton02");
             changeShadowsButton.style.display = DisplayStyle.None;
 
-            TemplateContainer _seaLevelItemAsset2 = _seaLevelItemAsset.Instantiate();
-            seaLevelScrollView.Add(_seaLevelItemAsset2);
+            seaLevelScrollView.Add(_seaLevelItemAsset.Instantiate());
             
             seaLevelSlider = seaLevelScrollView.Q<Slider>("SeaLevelSlider");
             seaLevelSlider.RegisterValueChangedCallback(v => {
@@ -598,8 +589,7 @@ namespace VirtualGreenPlanner.UI
                 }
             });
             
-            TemplateContainer _shadowsItemAsset2 = _shadowsItemAsset.Instantiate();
-            shadowsScrollView.Add(_shadowsItemAsset2);
+            shadowsScrollView.Add(_shadowsItemAsset.Instantiate());
             
             timeSlider = shadowsScrollView.Q<SliderInt>("TimeSlider");
             timeSlider.RegisterValueChangedCallback(v => {
@@ -1031,8 +1021,7 @@ namespace VirtualGreenPlanner.UI
         {
             // Each click appends a fresh plan item at the end of the list. There is no upper limit
             // and nothing is removed.
-            TemplateContainer _planItemContainer = _planItemAsset.Instantiate();
-            yourPlansScrollView.Add(_planItemContainer);
+            yourPlansScrollView.Add(_planItemAsset.Instantiate());
         }
         
         private void CreateResidentialArea()
