@@ -40,14 +40,14 @@ namespace VirtualGreenPlanner
             // Sidereal time runs 366.2422/365.2422 ≈ 1.00274 times as fast as solar time, so the
             // hours of the day are scaled by that ratio.
             double siderealTimeUT = siderealTimeHours + 
-                (366.2422/365.2422) * (double)dateTime.TimeOfDay.TotalHours;
+                (366.2422/365.2422) * dateTime.TimeOfDay.TotalHours;
 
             // Hours become degrees at 15 per hour. Then longitude, in degrees, is added to give
             // local sidereal time.
             double siderealTime = siderealTimeUT * 15 + longitude;
     
             // Refine to number of days (fractional) to specific time.  
-            julianDate = julianDate + (double)dateTime.TimeOfDay.TotalHours / 24.0;
+            julianDate = julianDate + dateTime.TimeOfDay.TotalHours / 24.0;
             // The solar coordinates below use this exact instant. Sidereal time above uses
             // midnight plus the scaled hours instead.
             julianCenturies = julianDate / 36525.0;
