@@ -17,7 +17,7 @@ namespace VirtualGreenPlanner
         [SerializeField]
         Camera[] _screenshotCameras;
 
-        private int i = 0;
+        private int _screenshotNumber = 0;
 
         void Start()
         {
@@ -42,7 +42,7 @@ namespace VirtualGreenPlanner
             }
 
             // Numbering restarts on every press, so the first listed camera is always index 0.
-            i = 0;
+            _screenshotNumber = 0;
 
             foreach (var c in _screenshotCameras)
             {
@@ -56,10 +56,10 @@ namespace VirtualGreenPlanner
                 RenderTexture.active = c.targetTexture;
                 outputTexture.ReadPixels(new Rect(0, 0, resWidth, resHeight), 0, 0);
                 byte[] bytes = outputTexture.EncodeToJPG();
-                System.IO.File.WriteAllBytes("Screenshots/" + "Screenshot" + i + ' ' +
+                System.IO.File.WriteAllBytes("Screenshots/" + "Screenshot" + _screenshotNumber + ' ' +
                                              System.DateTime.Now.ToString("HH.mm.ss ddMyyyy") + ".jpg", bytes);
                 Destroy(outputTexture);
-                i += 1;
+                _screenshotNumber += 1;
                 // Every listed camera is inactive after a capture, whatever its state was before.
                 c.gameObject.SetActive(false);
             }
