@@ -129,12 +129,12 @@ namespace VirtualGreenPlanner
                         (int) (replacedPixels.height * normalizedX));
                     // Each band of 24 red values selects one layer: red 0–23 gives layer 0, 24–47
                     // gives layer 1, and 255 gives 10.
-                    int numberOfThisHeight = thisPixel.r / 24; // magic number for conversion
+                    int layerIndex = thisPixel.r / 24; // magic number for conversion
                     // Out-of-range values fall back to layer 0, so each cell always gets exactly
                     // one weight of 1.
-                    if (numberOfThisHeight < _numberOfAlphaChannels)
+                    if (layerIndex < _numberOfAlphaChannels)
                     {
-                        alphaData[x, y, numberOfThisHeight] = 1f;
+                        alphaData[x, y, layerIndex] = 1f;
                     }
                     else
                     {
